@@ -49,6 +49,9 @@ namespace Torvoza.Eip.Tests
                 ui.Partners.EditingControl.Text = "C001";
                 Commit(ui.Partners);
                 Assert.Equal("渠道编号不能重复！", ui.Partners.CurrentRow.ErrorText);
+                ui.Partners.EditingControl.Text = " ";
+                Commit(ui.Partners);
+                Assert.Equal("渠道编号不能为空！", ui.Partners.CurrentRow.ErrorText);
                 ui.Partners.CancelEdit();
                 var seen = Press(ui.Partners, Keys.F4, dialog =>
                 {
@@ -89,8 +92,11 @@ namespace Torvoza.Eip.Tests
             {
                 ui.Click("编辑(&E)");
                 Focus(ui.Partners, 0, "MemberCode");
-                Assert.Equal(new[] { "确定要删除当前行吗？" }, Press(ui.Partners, Keys.Control | Keys.Delete, Yes));
+                Assert.Equal(new[] { "确定要删除当前行吗？" }, Press(ui.Partners, Keys.Control | Keys.Delete));
+                Assert.Equal(new[] { "C001", "C002" }, Shown(ui.Partners, "Customer_ID"));
+                Press(ui.Partners, Keys.Control | Keys.Delete, Yes);
                 Assert.Equal(new[] { "C002" }, Shown(ui.Partners, "Customer_ID"));
+                Assert.Equal(new[] { "01" }, Shown(ui.Terminals, "MachineID"));
                 ui.Click("保存(&S)");
                 Assert.Equal(1, Query("SELECT * FROM \"CustomerKuaiQianPayPartner\"").Rows.Count);
                 Assert.Equal(new object[] { "C002" }, Query("SELECT DISTINCT \"Customer_ID\" FROM \"KuaiQianPayTerminalInfo\"").AsEnumerable().Select(r => r[0]));

@@ -162,21 +162,20 @@ namespace DevExpress.XtraGrid.Views.Grid
             set
             {
                 grid = value;
-                OptionsBehavior.Changed = grid.Invalidate;
+                OptionsBehavior.Changed = OnEditableChanged;
                 grid.CellBeginEdit += (s, e) => e.Cancel = !CanEdit((GridColumn)grid.Columns[e.ColumnIndex]);
                 grid.CellValidating += Grid_CellValidating;
-                grid.CellEndEdit += (s, e) => grid.Rows[e.RowIndex].ErrorText = "";
                 grid.CellParsing += Grid_CellParsing;
                 grid.CurrentCellChanged += (s, e) => OnFocusedRowChanged();
                 grid.RowsRemoved += (s, e) => OnFocusedRowChanged();
-                grid.CellDoubleClick += (s, e) => PressButton();
+                grid.CellDoubleClick += (s, e) => { if (e.RowIndex >= 0) PressButton(); };
             }
         }
 
         /// <summary>The bound DataTable, or null before binding.</summary>
         public object DataSource => view?.Table;
         public int RowCount => view?.Count ?? 0;
-        public int FocusedRowHandle => grid.CurrentCellAddress.Y;
+        public int FocusedRowHandle => grid.CurrentRow?.Index ?? -1;
 
         public GridColumn FocusedColumn
         {
@@ -270,6 +269,23 @@ namespace DevExpress.XtraGrid.Views.Grid
             FocusedRowChanged?.Invoke(this, e);
         }
 
+        /// <summary>A view that stops being editable drops its open editor.</summary>
+        void OnEditableChanged()
+        {
+            if (!OptionsBehavior.Editable && grid.IsCurrentCellInEditMode)
+                CancelEditor();
+            grid.Invalidate();
+        }
+
+        /// <summary>Drops the open editor and its error; the keyboard stays in the grid (Mono's own Escape loses it).</summary>
+        void CancelEditor()
+        {
+            ClearColumnErrors();
+            grid.CancelEdit();
+            grid.EndEdit();
+            grid.Focus();
+        }
+
         void PressButton()
         {
             var column = FocusedColumn;
@@ -283,6 +299,11 @@ namespace DevExpress.XtraGrid.Views.Grid
             var e = new KeyEventArgs(keyData);
             if (keyData == Keys.F4)
                 PressButton();
+            if (keyData == Keys.Escape && grid.IsCurrentCellInEditMode)
+            {
+                CancelEditor();
+                return true;
+            }
             KeyDown?.Invoke(this, e);
             return e.Handled;
         }
@@ -292,15 +313,16 @@ namespace DevExpress.XtraGrid.Views.Grid
             validatedValue = null;
             if (!grid.IsCurrentCellInEditMode)
                 return;
+            grid.Rows[e.RowIndex].ErrorText = "";
             string text = Convert.ToString(e.FormattedValue);
             if (text == Convert.ToString(GetDataRow(e.RowIndex)?[grid.Columns[e.ColumnIndex].DataPropertyName]))
                 return;
             var args = new BaseContainerValidateEditorEventArgs(text);
             ValidatingEditor?.Invoke(this, args);
-            grid.Rows[e.RowIndex].ErrorText = args.Valid ? "" : args.ErrorText ?? "";
             validatedValue = args.Value;
             if (args.Valid)
                 return;
+            grid.Rows[e.RowIndex].ErrorText = args.ErrorText ?? "";
             e.Cancel = true;
             var invalid = new InvalidRowExceptionEventArgs(args.ErrorText);
             InvalidRowException?.Invoke(this, invalid);
