@@ -15,6 +15,9 @@ namespace Torvoza.Eip
         static void Main()
         {
             GlobalObject.UserID = ConfigurationManager.AppSettings["UserID"];
+            // As on .NET Framework, an error in an event handler is shown and the program goes on
+            // (Mono would end it), e.g. when no program here can open a marked import sheet.
+            Application.ThreadException += (s, e) => MessageBox.Show(e.Exception.Message);
             Application.EnableVisualStyles();
             Application.Run(new KuaiQianPayTerminalManagerForm());
         }

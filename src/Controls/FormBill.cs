@@ -8,7 +8,7 @@ namespace Torvoza.Controls
     /// <summary>Base form of the bill screens: a toolbar on top, a status bar at the bottom, their images.</summary>
     public class FormBill : XtraForm
     {
-        protected Bar barNavigation = new Bar { Dock = DockStyle.Top, ImageScalingSize = new System.Drawing.Size(16, 16) };
+        protected Bar barNavigation = new Bar { Dock = DockStyle.Top };
         protected Bar barStatus = new Bar { Dock = DockStyle.Bottom };
         protected ImageList imageList1 = new ImageList();
         protected PopupMenu popupMenuContext = new PopupMenu();

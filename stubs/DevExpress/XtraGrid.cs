@@ -67,7 +67,7 @@ namespace DevExpress.XtraGrid.Columns
 
 namespace DevExpress.XtraGrid.Views.Base
 {
-    public enum ShowFilterPanelMode { Default, Never }
+    public enum ShowFilterPanelMode { Never }
 
     public abstract class BaseView : Component, ISupportInitialize
     {
@@ -102,7 +102,7 @@ namespace DevExpress.XtraGrid.Views.Base
 
 namespace DevExpress.XtraGrid.Views.Grid
 {
-    public enum DrawFocusRectStyle { CellFocus, RowFocus }
+    public enum DrawFocusRectStyle { RowFocus }
 
     public class InitNewRowEventArgs : EventArgs
     {
