@@ -20,7 +20,10 @@ namespace Torvoza.Controls
             view.OptionsBehavior.Editable = false;
             view.GridControl = grid;
             grid.MainView = view;
+            var close = new Button { Text = "关闭", Dock = DockStyle.Bottom, DialogResult = DialogResult.Cancel };
+            CancelButton = close;
             Controls.Add(grid);
+            Controls.Add(close);
         }
 
         /// <summary>Comma-separated fields to show; fields the table lacks are skipped.</summary>
