@@ -109,7 +109,7 @@ namespace Torvoza.Eip.Tests
             using (var ui = new FormDriver())
             {
                 ui.Click("编辑(&E)");
-                Type(ui.Partners, 1, "Customer_ID", "C003");
+                Type(ui.Partners, 1, "Customer_ID", "c003 ");
                 Type(ui.Partners, 1, "MemberCode", "M3003");
                 Focus(ui.Terminals, 0, "MachineID");
                 Press(ui.Terminals, Keys.Down);

@@ -165,7 +165,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 OptionsBehavior.Changed = OnEditableChanged;
                 grid.CellBeginEdit += (s, e) => e.Cancel = !CanEdit((GridColumn)grid.Columns[e.ColumnIndex]);
                 grid.CellValidating += Grid_CellValidating;
-                grid.CellParsing += Grid_CellParsing;
+                grid.CellEndEdit += Grid_CellEndEdit;
                 grid.CurrentCellChanged += (s, e) => OnFocusedRowChanged();
                 grid.RowsRemoved += (s, e) => OnFocusedRowChanged();
                 grid.CellDoubleClick += (s, e) => { if (e.RowIndex >= 0) PressButton(); };
@@ -319,9 +319,11 @@ namespace DevExpress.XtraGrid.Views.Grid
                 return;
             var args = new BaseContainerValidateEditorEventArgs(text);
             ValidatingEditor?.Invoke(this, args);
-            validatedValue = args.Value;
             if (args.Valid)
+            {
+                validatedValue = args.Value;
                 return;
+            }
             grid.Rows[e.RowIndex].ErrorText = args.ErrorText ?? "";
             e.Cancel = true;
             var invalid = new InvalidRowExceptionEventArgs(args.ErrorText);
@@ -330,13 +332,11 @@ namespace DevExpress.XtraGrid.Views.Grid
                 MessageBox.Show(args.ErrorText);
         }
 
-        /// <summary>Stores the value that the ValidatingEditor handlers left in e.Value.</summary>
-        void Grid_CellParsing(object sender, DataGridViewCellParsingEventArgs e)
+        /// <summary>Mono's grid commits the typed text: store what the ValidatingEditor handlers left in e.Value.</summary>
+        void Grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
-            if (validatedValue == null)
-                return;
-            e.Value = validatedValue;
-            e.ParsingApplied = true;
+            if (validatedValue != null && !Equals(validatedValue, Convert.ToString(grid[e.ColumnIndex, e.RowIndex].Value)))
+                SetRowCellValue(e.RowIndex, grid.Columns[e.ColumnIndex].DataPropertyName, validatedValue);
             validatedValue = null;
         }
     }
