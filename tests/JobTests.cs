@@ -26,6 +26,7 @@ namespace Torvoza.Eip.Tests
         {
             using (var ui = new FormDriver("DELETE FROM \"CustomerKuaiQianPayPartner\";"))
             {
+                Assert.Empty(Shown(ui.Terminals, "MachineID"));
                 Assert.False(View(ui.Partners).OptionsBehavior.Editable);
                 ui.Click("编辑(&E)");
                 Assert.True(View(ui.Partners).OptionsBehavior.Editable);
