@@ -7,20 +7,15 @@ using DevExpress.XtraGrid.Views.Grid;
 
 namespace Torvoza.Controls
 {
-    /// <summary>The grid of the bill screens: editable columns coloured, zeros hidden, as its view says.</summary>
+    /// <summary>The grid of the bill screens: editable columns coloured, as its view says.</summary>
     public class DevGridControl : GridControl
     {
         protected override void OnCellFormatting(DataGridViewCellFormattingEventArgs e)
         {
             base.OnCellFormatting(e);
             var view = (DevGridView)MainView;
-            if (view.AllowSetEditColumnColor && view.OptionsBehavior.Editable && ((GridColumn)Columns[e.ColumnIndex]).OptionsColumn.AllowEdit)
+            if (view.AllowSetEditColumnColor && view.CanEdit((GridColumn)Columns[e.ColumnIndex]))
                 e.CellStyle.BackColor = Color.LightYellow;
-            if (!view.DisplayZeros && (e.Value is int || e.Value is decimal || e.Value is double) && Convert.ToDecimal(e.Value) == 0)
-            {
-                e.Value = "";
-                e.FormattingApplied = true;
-            }
         }
     }
 
@@ -39,7 +34,8 @@ namespace Torvoza.Controls
         public bool AllowAddRow { get; set; }
         public bool AllowDeleteRow { get; set; }
         public bool ShowDeleteMessage { get; set; }
-        public bool DisplayZeros { get; set; } = true;
+        /// <summary>Whether numeric zeros are shown; the grids of this program hold text only.</summary>
+        public bool DisplayZeros { get; set; }
         public bool AllowSetEditColumnColor { get; set; }
         public event Func<int, bool> BeforeDeleteRow;
 

@@ -28,10 +28,8 @@ namespace DevExpress.XtraBars
 
     public class BarButtonItem : BarItem
     {
-        PopupMenu dropDown;
-
         /// <summary>The menu that opens when the button is clicked.</summary>
-        public PopupMenu DropDownControl { get => dropDown; set { dropDown = value; Tool.DropDown = value; } }
+        public PopupMenu DropDownControl { get => Tool.DropDown as PopupMenu; set => Tool.DropDown = value; }
     }
 
     public class BarItemLink

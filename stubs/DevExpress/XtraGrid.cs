@@ -255,7 +255,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         /// <summary>Whether the view and the column let a cell be edited.</summary>
-        protected bool CanEdit(GridColumn column) => OptionsBehavior.Editable && column.OptionsColumn.AllowEdit;
+        public bool CanEdit(GridColumn column) => OptionsBehavior.Editable && column.OptionsColumn.AllowEdit;
 
         void OnFocusedRowChanged()
         {
