@@ -203,10 +203,12 @@ namespace Torvoza.Eip
 
         private void ToolbarSave_Click(object sender, ItemClickEventArgs e)
         {
-            // The terminal editor is validated and posted first, so the value being typed reaches
-            // the DataTable before the checks and the save.
-            if (gvTerminal.ValidateEditor())
+            // The channel and terminal editors are validated and posted first, so the value being
+            // typed reaches the DataTable before the checks and the save.
+            if (gvPartner.ValidateEditor() && gvTerminal.ValidateEditor())
             {
+                gvPartner.PostEditor();
+                gvPartner.UpdateCurrentRow();
                 gvTerminal.PostEditor();
                 gvTerminal.UpdateCurrentRow();
                 if (!gvTerminal.HasColumnErrors)
@@ -407,7 +409,7 @@ namespace Torvoza.Eip
                 {
                     // The workbook is written back with its error column. The file is then opened
                     // so the user sees the messages next to the rows.
-                    using (FileStream stream = File.Open(strFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (FileStream stream = File.Open(strFileName, FileMode.Create, FileAccess.ReadWrite))
                     {
                         workBook.Write(stream);
                         stream.Close();
@@ -597,7 +599,7 @@ namespace Torvoza.Eip
                 }
                 if (totalError > 0)
                 {
-                    using (FileStream stream = File.Open(strFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                    using (FileStream stream = File.Open(strFileName, FileMode.Create, FileAccess.ReadWrite))
                     {
                         workBook.Write(stream);
                         stream.Close();
@@ -849,8 +851,9 @@ namespace Torvoza.Eip
 
         #region 编辑方法
         /// <summary>
-        /// The chosen code and abbreviation are trimmed and written to the focused row.
-        /// ValidateEditor then runs the channel checks on them.
+        /// The chosen code is trimmed and put into the open editor, the abbreviation into the
+        /// focused row. ValidateEditor then runs the channel checks on the code while the row
+        /// still holds the old one.
         /// </summary>
         private void RibeCust_ButtonClick(object sender, ButtonPressedEventArgs e)
         {
@@ -862,7 +865,7 @@ namespace Torvoza.Eip
             frmSelectForm.FieldList = new string[] { "Customer_ID", "Abbrev", "Customer_Na" };
             if (frmSelectForm.ShowDialog() == DialogResult.OK)
             {
-                gvPartner.SetFocusedRowCellValue("Customer_ID", frmSelectForm.DataRowReturn["Customer_ID"].ConvertToString().Trim());
+                gvPartner.EditingValue = frmSelectForm.DataRowReturn["Customer_ID"].ConvertToString().Trim();
                 gvPartner.SetFocusedRowCellValue("Abbrev", frmSelectForm.DataRowReturn["Abbrev"].ConvertToString().Trim());
                 gvPartner.ValidateEditor();
             }

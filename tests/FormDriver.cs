@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
+using ICSharpCode.SharpZipLib.Zip;
 using Npgsql;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
@@ -113,7 +114,10 @@ namespace Torvoza.Eip.Tests
                 dialog.Controls.OfType<Button>().Single(b => b.Text == "确定").PerformClick();
             } }.Concat(answers).ToArray());
 
-        /// <summary>Writes an .xlsx file with one sheet "Sheet1" of these rows (null: no cell).</summary>
+        /// <summary>
+        /// Writes an .xlsx file with one sheet "Sheet1" of these rows (null: no cell), uncompressed as some
+        /// programs save it, so it is longer than the workbook the form writes back into it.
+        /// </summary>
         public static string Workbook(string name, params string[][] rows)
         {
             var workbook = new XSSFWorkbook();
@@ -123,8 +127,18 @@ namespace Torvoza.Eip.Tests
                     if (rows[r][c] != null)
                         (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
             string path = Path.Combine(Path.GetTempPath(), name);
-            using (var stream = File.Create(path))
-                workbook.Write(stream);
+            var written = new MemoryStream();
+            workbook.Write(written);
+            using (var packed = new ZipInputStream(new MemoryStream(written.ToArray())))
+            using (var stored = new ZipOutputStream(File.Create(path)))
+            {
+                stored.SetLevel(0);
+                for (ZipEntry entry; (entry = packed.GetNextEntry()) != null;)
+                {
+                    stored.PutNextEntry(new ZipEntry(entry.Name));
+                    packed.CopyTo(stored);
+                }
+            }
             return path;
         }
 

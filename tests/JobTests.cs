@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -54,11 +55,15 @@ namespace Torvoza.Eip.Tests
                 Commit(ui.Partners);
                 Assert.Equal("渠道编号不能为空！", ui.Partners.CurrentRow.ErrorText);
                 ui.Partners.CancelEdit();
-                var seen = Press(ui.Partners, Keys.F4, dialog =>
+                Action<Form> Pick(string code) => dialog =>
                 {
-                    dialog.Controls.OfType<TextBox>().Single().Text = "C003";
+                    dialog.Controls.OfType<TextBox>().Single().Text = code;
                     dialog.AcceptButton.PerformClick();
-                });
+                };
+                Press(ui.Partners, Keys.F4, Pick("C001"));
+                Assert.Equal("渠道编号不能重复！", ui.Partners.CurrentRow.ErrorText);
+                ui.Partners.CancelEdit();
+                var seen = Press(ui.Partners, Keys.F4, Pick("C003"));
                 Assert.Equal(new[] { "选择" }, seen);
                 Commit(ui.Partners);
                 Assert.Equal(new[] { "C001", "C003" }, Shown(ui.Partners, "Customer_ID"));
@@ -111,11 +116,14 @@ namespace Torvoza.Eip.Tests
             {
                 ui.Click("编辑(&E)");
                 Type(ui.Partners, 1, "Customer_ID", "c003 ");
-                Type(ui.Partners, 1, "MemberCode", "M3003");
+                Commit(ui.Partners);
                 Focus(ui.Terminals, 0, "MachineID");
                 Press(ui.Terminals, Keys.Down);
                 Type(ui.Terminals, 1, "MachineID", "05");
                 Type(ui.Terminals, 1, "TerminalCode", "T0005");
+                Commit(ui.Terminals);
+                // A channel cell still being typed in when 保存 is clicked is saved too.
+                Type(ui.Partners, 1, "MemberCode", "M3003");
                 Assert.Empty(ui.Click("保存(&S)"));
                 Assert.Equal("C001,C003:M3003", string.Join(",", Query("SELECT \"Customer_ID\", \"MemberCode\" FROM \"CustomerKuaiQianPayPartner\" ORDER BY 1")
                     .AsEnumerable().Select(r => r[0].Equals("C003") ? r[0] + ":" + r[1] : r[0])));

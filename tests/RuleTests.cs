@@ -2,6 +2,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using NPOI.OpenXml4Net.OPC;
 using NPOI.XSSF.UserModel;
 using Xunit;
 using static Torvoza.Eip.Tests.FormDriver;
@@ -15,10 +16,18 @@ namespace Torvoza.Eip.Tests
         static readonly string[] Partner = { "C003", "M3", "MER3", "c3.pfx", "c3", "p3", "kq.cer", "ssl3.pfx", "s3" };
         const string Failed = "导入失败,错误信息在最后一列";
 
+        /// <summary>Reads the file through its zip directory at the end, as a spreadsheet program does.</summary>
         static string Marked(string file, int row, int column)
         {
-            using (var stream = File.OpenRead(file))
-                return new XSSFWorkbook(stream).GetSheet("Sheet1").GetRow(row)?.GetCell(column)?.StringCellValue;
+            OPCPackage package = OPCPackage.Open(file, PackageAccess.READ);
+            try
+            {
+                return new XSSFWorkbook(package).GetSheet("Sheet1").GetRow(row)?.GetCell(column)?.StringCellValue;
+            }
+            finally
+            {
+                package.Revert();
+            }
         }
 
         static int Count(string table) => Query("SELECT * FROM \"" + table + "\"").Rows.Count;
