@@ -215,20 +215,10 @@ namespace DevExpress.XtraGrid.Views.Grid
         public object GetFocusedRowCellValue(string fieldName) => GetFocusedDataRow()?[fieldName];
         public void SetRowCellValue(int rowHandle, string fieldName, object value) => view[rowHandle][fieldName] = value ?? DBNull.Value;
 
-        /// <summary>Writes the value to the focused row; an open editor of that cell shows it, unmodified.</summary>
-        public void SetFocusedRowCellValue(string fieldName, object value)
-        {
-            SetRowCellValue(FocusedRowHandle, fieldName, value);
-            if (grid.IsCurrentCellInEditMode && FocusedColumn.FieldName == fieldName)
-                grid.EditingControl.Text = Convert.ToString(value);
-        }
+        public void SetFocusedRowCellValue(string fieldName, object value) => SetRowCellValue(FocusedRowHandle, fieldName, value);
 
-        /// <summary>The open editor's value, not yet validated or posted to the row.</summary>
-        public object EditingValue
-        {
-            get => grid.EditingControl?.Text;
-            set => grid.EditingControl.Text = Convert.ToString(value);
-        }
+        /// <summary>Sets the open editor's value, not yet validated or posted to the row.</summary>
+        public object EditingValue { set => grid.EditingControl.Text = Convert.ToString(value); }
 
         /// <summary>Adds a row to the table, focuses it and raises InitNewRow.</summary>
         public void AddNewRow()
