@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
@@ -33,7 +32,6 @@ namespace Torvoza.Eip
         DataSet _DsMain = null;
         DataTable dtCustomer;
         ToolbarManager _BarManager = null;
-        private readonly Dictionary<string, DataTable> dictCustMachine = new Dictionary<string, DataTable>();
 
         /// <summary>
         /// This maps each field name to its column header. The same text is used for grid captions
@@ -307,8 +305,6 @@ namespace Torvoza.Eip
                     // The progress length is counted from LastRowNum. Each data row and each
                     // skipped null row moves the progress one step.
                     frmwaiting.ProgressBarLength = sheet.LastRowNum - 1;
-                    var hsCells = new Hashtable();
-
                     var effectiveCols = new Dictionary<string, int>();
                     effectiveCols.Clear();
 
@@ -519,8 +515,6 @@ namespace Torvoza.Eip
                         return;
                     }
                     frmwaiting.ProgressBarLength = sheet.LastRowNum - 1;
-                    var hsCells = new Hashtable();
-
                     var effectiveCols = new Dictionary<string, int>();
                     effectiveCols.Clear();
 
