@@ -50,7 +50,7 @@ namespace Torvoza.Eip
             { "SSL_CertificateFileName", "ssl客户端证书文件名"},
             { "SSL_CertificateFileAlias", "ssl客户端证书密码"},
         };
-        private readonly Dictionary<string, string> captions = new Dictionary<string, string>() {
+        private readonly Dictionary<string, string> captionsTerminal = new Dictionary<string, string>() {
             {"MachineID","机器号"},
             {"TerminalCode","终端号"},
         };
@@ -100,11 +100,11 @@ namespace Torvoza.Eip
             string strTerminalFillter = "1=2";
             if (gvPartner.FocusedRowHandle > -1)
             {
-                DataRow dr2 = gvPartner.GetFocusedDataRow();
-                string strCompany2 = dr2["Customer_ID"].ToString();
+                DataRow dr = gvPartner.GetFocusedDataRow();
+                string customerID = dr["Customer_ID"].ToString();
                 // The channel code is pasted into the filter expression as it stands, so the
                 // terminal grid only shows rows whose Customer_ID equals it exactly.
-                strTerminalFillter = "Customer_ID = '" + strCompany2 + "'";
+                strTerminalFillter = "Customer_ID = '" + customerID + "'";
             }
             SetgvTerminalRowFilter(strTerminalFillter);
         }
@@ -122,7 +122,7 @@ namespace Torvoza.Eip
         {
             ToolbarSetting();
             ShowData();
-            LanguageManager.GridViewSetCaption(gvTerminal, ModuleID, captions, true);
+            LanguageManager.GridViewSetCaption(gvTerminal, ModuleID, captionsTerminal, true);
             LanguageManager.GridViewSetCaption(gvPartner, ModuleID, captionsPartner, true);
             RepositoryItemButtonEdit ribeCust = new RepositoryItemButtonEdit();
             ribeCust.ButtonClick += RibeCust_ButtonClick;
@@ -605,7 +605,7 @@ namespace Torvoza.Eip
                     }
                     return;
                 }
-                foreach (KeyValuePair<string, string> kvp in captions)
+                foreach (KeyValuePair<string, string> kvp in captionsTerminal)
                 {
                     if (dt.Columns.Contains(kvp.Value))
                     {
@@ -626,8 +626,8 @@ namespace Torvoza.Eip
                     {
                         IsVisibleOfExport = false,
                         Size = new Size(800, 500),
-                        FieldListStrings = "Customer_ID," + string.Join(",", captions.Keys.ToArray()) + "," + rowFlagColName + ",ErrorData",
-                        FieldCaptionListStrings = "渠道编号," + string.Join(",", captions.Values.ToArray()) + ",行号,错误信息"
+                        FieldListStrings = "Customer_ID," + string.Join(",", captionsTerminal.Keys.ToArray()) + "," + rowFlagColName + ",ErrorData",
+                        FieldCaptionListStrings = "渠道编号," + string.Join(",", captionsTerminal.Values.ToArray()) + ",行号,错误信息"
                     };
                     frmGridviewerForm.ShowDialog();
                     return;
