@@ -879,8 +879,7 @@ namespace Torvoza.Eip
             var row = gvPartner.GetFocusedDataRow();
             if (row == null)
                 return;
-            string Customer_ID = row["Customer_ID"].ToString();
-            gvTerminal.SetRowCellValue(e.RowHandle, "Customer_ID", Customer_ID);
+            gvTerminal.SetRowCellValue(e.RowHandle, "Customer_ID", row["Customer_ID"].ToString());
         }
 
         private void GvPartner_ValidatingEditor(object sender, BaseContainerValidateEditorEventArgs e)
