@@ -9,7 +9,7 @@ using static Torvoza.Eip.Tests.FormDriver;
 
 namespace Torvoza.Eip.Tests
 {
-    /// <summary>The checks and error paths that the jobs rest on.</summary>
+    /// <summary>The checks and error paths that the form rests on.</summary>
     public class RuleTests
     {
         static readonly string[] PartnerHeader = { "渠道编号", "账户号", "商户号", "商户证书文件名", "商户证书别名", "商户证书密码", "快钱证书文件名", "ssl客户端证书文件名", "ssl客户端证书密码" };

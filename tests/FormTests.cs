@@ -7,8 +7,8 @@ using static Torvoza.Eip.Tests.FormDriver;
 
 namespace Torvoza.Eip.Tests
 {
-    /// <summary>One test a job of the form.</summary>
-    public class JobTests
+    /// <summary>One test for each thing the form does for its user.</summary>
+    public class FormTests
     {
         [Fact]
         public void OpenShowsTheUsersChannelsAndTheFocusedChannelsTerminals()
